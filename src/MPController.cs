@@ -31,7 +31,7 @@ public class MPController : MonoBehaviour
             numStars = Options.Multiplayer["numStars"];
             mapXSize = Options.Multiplayer["mapXSize"];
             mapYSize = Options.Multiplayer["mapYSize"];
-            // Headless builds start a dedicated server before the host and client branch below.
+            // Headless builds start a dedicated server only; the host and client branch is for players.
             if (SystemInfo.graphicsDeviceType == UnityEngine.Rendering.GraphicsDeviceType.Null)
             { //check for null device type - on headless mode
                 NetworkManager.Singleton.StartServer();
@@ -40,7 +40,7 @@ public class MPController : MonoBehaviour
 
             // The presence of the key alone selects host mode; otherwise the stored IP and port
             // are used as a client.
-            if (Options.Menu.ContainsKey("isHost"))
+            else if (Options.Menu.ContainsKey("isHost"))
             { //check if local ip, aka host
                 print("host");
                 NetworkManager.Singleton.GetComponent<UNetTransport>().ConnectAddress = "127.0.0.1";

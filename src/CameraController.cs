@@ -1,0 +1,18 @@
+using UnityEngine;
+
+/// <summary>
+/// Keeps the camera over the ship it was handed, at the camera's own depth.
+/// </summary>
+public class CameraController : MonoBehaviour
+{
+    public GameObject myShip;
+
+    // Update is called once per frame
+    void Update()
+    {
+        if (myShip != null)
+        {
+            transform.position = new Vector3(myShip.transform.position.x, myShip.transform.position.y, transform.position.z);
+        }
+    }
+}
