@@ -64,7 +64,7 @@ namespace UnityEngine
         public bool activeSelf { get; private set; } = true;
         public Transform transform { get; }
         internal List<Component> components = new List<Component>();
-        internal bool inScene;
+        internal bool inScene => Engine.objects.Contains(this);
 
         /// <summary>Joins the running scene, as in Unity; Engine.Prefab takes a prefab out of it.</summary>
         public GameObject(string name)
@@ -72,7 +72,6 @@ namespace UnityEngine
             this.name = name;
             transform = new Transform { gameObject = this };
             Engine.objects.Add(this);
-            inScene = true;
         }
 
         public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
@@ -205,7 +204,6 @@ namespace UnityEngine
 
         static void Leave(GameObject obj)
         {
-            obj.inScene = false;
             objects.Remove(obj);
             foreach (var child in obj.transform.children) Leave(child.gameObject);
         }
@@ -259,7 +257,6 @@ namespace UnityEngine
 
         static void Clear()
         {
-            foreach (var o in objects) o.inScene = false;
             objects.Clear();
             destroys.Clear();
             routines.Clear();
