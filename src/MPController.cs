@@ -9,7 +9,7 @@ using Unity.Netcode.Transports.UNET;
 public class MPController : MonoBehaviour
 {
     /// <summary>
-    /// Static, so it holds ships across scene loads; ships add themselves in Start.
+    /// Static, so ships add themselves in Start; Start here empties it for each match.
     /// </summary>
     public static List<GameObject> players = new List<GameObject>();
 
@@ -26,6 +26,9 @@ public class MPController : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
+        // Ids index this list, so both start over with each match.
+        players.Clear();
+        playerJoins = 0;
         if (Options.initialized)
         {
             numStars = Options.Multiplayer["numStars"];

@@ -142,8 +142,7 @@ public class MPShipController : NetworkBehaviour
             
             if(Input.GetKeyDown(KeyCode.Return))
             { //if enter is pressed
-                GameObject spawnObj = Instantiate(tempAsteroid, new Vector3(transform.position.x, transform.position.y+5f, transform.position.z), Quaternion.identity);
-                spawnObj.GetComponent<NetworkObject>().Spawn();
+                SubmitAsteroidServerRpc(new Vector3(transform.position.x, transform.position.y+5f, transform.position.z));
             }
 
             if (Input.GetKeyDown(KeyCode.M))
@@ -200,6 +199,14 @@ public class MPShipController : NetworkBehaviour
         Position.Value = position;
         Rotation.Value = rotation.eulerAngles;
         Velocity.Value = velocity;
+    }
+
+    [ServerRpc]
+    private void SubmitAsteroidServerRpc(Vector3 position)
+    {
+        //only the server spawns network objects
+        GameObject spawnObj = Instantiate(tempAsteroid, position, Quaternion.identity);
+        spawnObj.GetComponent<NetworkObject>().Spawn();
     }
 
     private void Shoot()

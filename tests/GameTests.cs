@@ -238,8 +238,8 @@ public class GameTests
     [Fact]
     public void SpaceFiresAShotAheadThatFliesAndExpires()
     {
-        MPController.playerJoins = 2;
         var ship = Play();
+        ship.PlayerId.Value = 2;
         ship.GetComponent<Rigidbody2D>().velocity = new Vector2(3, 0);
         Press(KeyCode.Space, 1);
         var shot = All<MPShotController>().Single();
@@ -267,6 +267,7 @@ public class GameTests
     [Fact]
     public void ThreeHitsOnABigAsteroidScoreAndSplitIt()
     {
+        Play(null, "7778"); // an earlier match as a client leaves its ship in the list
         Play(corner: 1);
         Press(KeyCode.Return, 2);
         var target = All<MPAsteroid>().Last();
