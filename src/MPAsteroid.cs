@@ -80,7 +80,7 @@ public class MPAsteroid : NetworkBehaviour
                         .GetComponent<MPShipController>().PlayerScore.Value += 1;
                     // Small (0) never splits; each larger size spawns numSplit asteroids one size
                     // down.
-                    if (size > 0)
+                    if (size > Size.Small)
                     {
                         //spawn smaller asteroids
                         for (int i = 0; i < numSplit; i++)
@@ -94,7 +94,7 @@ public class MPAsteroid : NetworkBehaviour
                     }
                     // Besides splitting, a Big asteroid is replaced by a fresh Big one at the
                     // origin.
-                    if(size == global::MPAsteroid.Size.Big)
+                    if(size == Size.Big)
                     { //Big asteroids respawn
                         GameObject spawnObj = Instantiate(asteroid, Vector3.zero, Quaternion.identity);
                         spawnObj.GetComponent<MPAsteroid>().size = size;

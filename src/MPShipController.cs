@@ -121,7 +121,7 @@ public class MPShipController : NetworkBehaviour
         PlayerName.OnValueChanged += playerNameChanged;
         ShieldEnabled.OnValueChanged += ShieldEnabledChanged;
         PlayerId.OnValueChanged += playerIdChanged;
-        PlayerScore.OnValueChanged += playerScoreChanged; ;
+        PlayerScore.OnValueChanged += playerScoreChanged;
     }
 
     // Update is called once per frame
